@@ -653,7 +653,7 @@ namespace M16A4
         /// Acts only in bundle mode, and only on objects whose name contains M16A4 in any letter
         /// case.
         /// </summary>
-        private static void Postfix(ItemGun __instance)
+        internal static void Postfix(ItemGun __instance)
         {
             if (__instance == null)
                 return;
@@ -882,7 +882,7 @@ namespace M16A4
         /// Returning false skips the patched gun method; that happens only when the muzzle flash
         /// setting exists, is off and the gun is ours.
         /// </summary>
-        private static bool Prefix(ItemGun __instance)
+        internal static bool Prefix(ItemGun __instance)
         {
             if (__instance == null)
                 return true;
@@ -981,7 +981,7 @@ namespace M16A4
         /// Runs before each call of the patched gun method, so the offset always follows the
         /// current Drop.
         /// </summary>
-        private static void Prefix(ItemGun __instance)
+        internal static void Prefix(ItemGun __instance)
         {
             if (__instance == null)
                 return;
