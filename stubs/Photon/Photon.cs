@@ -49,7 +49,8 @@ namespace Photon.Pun
 
         public static Player LocalPlayer { get; } = new Player { ActorNumber = 1, NickName = "local", IsLocal = true };
         public static bool InRoom { get; private set; }
-        public static bool IsMasterClient => InRoom;
+        public static Player MasterClient { get; private set; }
+        public static bool IsMasterClient => InRoom && MasterClient == LocalPlayer;
         public static Player[] PlayerList => InRoom ? Players.ToArray() : new Player[0];
 
         /// <summary>Opens a room with this client as its master.</summary>
@@ -58,6 +59,21 @@ namespace Photon.Pun
             if (InRoom) return false;
             InRoom = true;
             Players.Add(LocalPlayer);
+            MasterClient = LocalPlayer;
+            return true;
+        }
+
+        public static bool LeaveRoom()
+        {
+            InRoom = false;
+            Players.Clear();
+            MasterClient = null;
+            return true;
+        }
+
+        public static bool SetMasterClient(Player masterClientPlayer)
+        {
+            MasterClient = masterClientPlayer;
             return true;
         }
 
