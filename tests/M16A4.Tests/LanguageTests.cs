@@ -6,6 +6,8 @@ namespace M16A4.Tests
 {
     public class LanguageTests
     {
+        public LanguageTests() => Assert.NotNull(Host.Plugin);
+
         static Text Label(string text)
         {
             var label = new GameObject("Label").AddComponent<Text>();
