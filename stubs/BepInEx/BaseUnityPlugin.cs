@@ -10,12 +10,9 @@ namespace BepInEx
     {
         protected BaseUnityPlugin()
         {
-            var info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin))
-                ?? throw new InvalidOperationException(GetType().FullName + " has no [BepInPlugin] attribute.");
-            var configDir = Paths.ConfigPath
-                ?? throw new InvalidOperationException("Paths.SetPaths must be called before a plug-in starts.");
+            var info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
             Logger = new ManualLogSource(info.Name);
-            Config = new ConfigFile(Path.Combine(configDir, info.GUID + ".cfg"), true);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"), true);
         }
 
         protected ManualLogSource Logger { get; }

@@ -106,8 +106,6 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z) =>
             Axis(y, 0f, 1f, 0f) * Axis(x, 1f, 0f, 0f) * Axis(z, 0f, 0f, 1f);
 
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             double len = Math.Sqrt((double)axis.x * axis.x + (double)axis.y * axis.y + (double)axis.z * axis.z);
@@ -304,13 +302,6 @@ namespace UnityEngine
             m10 * p.x + m11 * p.y + m12 * p.z + m13,
             m20 * p.x + m21 * p.y + m22 * p.z + m23);
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 r = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return r / w;
-        }
-
         public Vector3 MultiplyVector(Vector3 v) => new Vector3(
             m00 * v.x + m01 * v.y + m02 * v.z,
             m10 * v.x + m11 * v.y + m12 * v.z,
@@ -327,9 +318,8 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
+        public Vector3 center => m_Center;
+        public Vector3 size => m_Extents * 2f;
         public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
 
@@ -365,8 +355,6 @@ namespace UnityEngine
 
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Sin(float f) => (float)Math.Sin(f);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Floor(float f) => (float)Math.Floor(f);
     }
 
     public struct Color

@@ -17,8 +17,6 @@ namespace UnityEngine
         Vector2[] m_UV = new Vector2[0];
         readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
 
-        public Mesh() { }
-
         public Vector3[] vertices
         {
             get => (Vector3[])m_Vertices.Clone();
@@ -31,8 +29,6 @@ namespace UnityEngine
             set => m_Normals = value == null ? new Vector3[0] : (Vector3[])value.Clone();
         }
 
-        public Vector2[] uv => (Vector2[])m_UV.Clone();
-
         public int vertexCount => m_Vertices.Length;
 
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
@@ -44,7 +40,6 @@ namespace UnityEngine
             get => m_SubMeshes.Count;
             set
             {
-                if (value < 0) throw new ArgumentOutOfRangeException(nameof(value), "subMeshCount can't be negative");
                 while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]);
                 if (m_SubMeshes.Count > value) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value);
             }
@@ -60,12 +55,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            CheckSubMesh(submesh);
-            return (int[])m_SubMeshes[submesh].Clone();
-        }
-
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => m_Normals = inNormals.ToArray();
 
@@ -77,12 +66,10 @@ namespace UnityEngine
 
         public void SetTriangles(List<int> triangles, int submesh)
         {
-            if (triangles == null) throw new ArgumentNullException(nameof(triangles));
             CheckSubMesh(submesh);
-            int limit = indexFormat == IndexFormat.UInt16 ? Math.Min(m_Vertices.Length, 65536) : m_Vertices.Length;
             foreach (int i in triangles)
-                if (i < 0 || i >= limit)
-                    throw new ArgumentException("triangle index " + i + " is out of bounds (vertex count " + m_Vertices.Length + ", index format " + indexFormat + ")", nameof(triangles));
+                if (i < 0 || i >= m_Vertices.Length)
+                    throw new ArgumentException("triangle index " + i + " is out of bounds (vertex count " + m_Vertices.Length + ")", nameof(triangles));
             m_SubMeshes[submesh] = triangles.ToArray();
             RecalculateBounds(); // Unity's SetTriangles recalculates bounds by default
         }

@@ -1,6 +1,4 @@
 // Stand-in for BepInEx's API: only what this project calls, written from those calls (not copied from anyone).
-using System;
-
 namespace BepInEx.Configuration
 {
     /// <summary>A section/key pair; equal when both match (ordinal).</summary>
@@ -8,8 +6,8 @@ namespace BepInEx.Configuration
     {
         public ConfigDefinition(string section, string key)
         {
-            Section = section ?? throw new ArgumentNullException(nameof(section));
-            Key = key ?? throw new ArgumentNullException(nameof(key));
+            Section = section;
+            Key = key;
         }
 
         public string Section { get; }

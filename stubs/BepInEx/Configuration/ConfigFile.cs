@@ -38,8 +38,7 @@ namespace BepInEx.Configuration
         {
             var definition = new ConfigDefinition(section, key);
             if (_entries.TryGetValue(definition, out var existing))
-                return existing as ConfigEntry<T> ?? throw new InvalidOperationException(
-                    "[" + section + "] " + key + " is already bound as " + existing.SettingType.Name + ".");
+                return (ConfigEntry<T>)existing;
 
             var entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
             _entries.Add(definition, entry);
