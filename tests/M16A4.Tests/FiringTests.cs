@@ -1,5 +1,6 @@
 using System.IO;
 using BepInEx;
+using Photon.Pun;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,31 @@ namespace M16A4.Tests
         {
             Assert.Equal(3, PullOnce().roundsFired);
             Host.With(Plugin.Burst, false, () => Assert.Equal(1, PullOnce().roundsFired));
+        }
+
+        [Fact]
+        public void A_pull_during_a_burst_starts_no_second_burst()
+        {
+            ItemGun gun = Host.Spawn();
+            gun.Shoot();
+            Engine.Frame();
+            gun.Shoot();
+            Engine.Run(0.5f);
+            Assert.Equal(4, gun.roundsFired);
+        }
+
+        [Fact]
+        public void In_a_room_the_extra_rounds_go_over_the_RPC()
+        {
+            try
+            {
+                PhotonNetwork.CreateRoom("room");
+                Assert.Equal(3, PullOnce().roundsFired);
+            }
+            finally
+            {
+                PhotonNetwork.LeaveRoom();
+            }
         }
 
         [Fact]
