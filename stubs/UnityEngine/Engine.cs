@@ -106,7 +106,6 @@ namespace UnityEngine
         static double _time;
 
         public static int frameCount { get; private set; }
-        public static float deltaTime { get; private set; }
         public static float time => (float)_time;
         public static float unscaledTime => (float)_time;
         public static float realtimeSinceStartup => (float)_time;
@@ -114,7 +113,6 @@ namespace UnityEngine
         internal static void Advance(float dt)
         {
             frameCount++;
-            deltaTime = dt;
             _time += dt;
         }
     }

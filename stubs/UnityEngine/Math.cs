@@ -113,13 +113,6 @@ namespace UnityEngine
             return Axis(angle, (float)(axis.x / len), (float)(axis.y / len), (float)(axis.z / len));
         }
 
-        public static Quaternion Inverse(Quaternion q)
-        {
-            float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-            if (n <= 0f) return identity;
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
@@ -171,7 +164,7 @@ namespace UnityEngine
         static float Wrap(double deg)
         {
             float d = (float)(deg % 360.0);
-            if (d < 0f) d += 360f;
+            if (d <= 0f) d += 360f;
             return d >= 360f ? 0f : d;
         }
     }
@@ -208,15 +201,7 @@ namespace UnityEngine
             };
         }
 
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            var m = Rotate(q);
-            m.m00 *= s.x; m.m10 *= s.x; m.m20 *= s.x;
-            m.m01 *= s.y; m.m11 *= s.y; m.m21 *= s.y;
-            m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
-            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
-            return m;
-        }
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
 
         float Get(int r, int c)
         {

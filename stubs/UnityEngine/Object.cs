@@ -106,7 +106,6 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name);
             go._active = src._active;
-            go.layer = src.layer;
             Transform st = src.transform, dt = go.transform;
             dt.localPosition = st.localPosition;
             dt.localRotation = st.localRotation;
@@ -168,8 +167,6 @@ namespace UnityEngine
         internal readonly List<Component> _components = new List<Component>();
         internal bool _active = true;
 
-        public int layer { get; set; }
-
         public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
@@ -208,7 +205,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type) => _components.Find(type.IsInstanceOfType);
         public Component GetComponent(string type) => _components.Find(c => c.GetType().Name == type);
         public T[] GetComponents<T>() => Collect<T>(false, true, false).ToArray();
 
@@ -322,7 +318,6 @@ namespace UnityEngine
             value?._children.Add(this);
         }
 
-        public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
 

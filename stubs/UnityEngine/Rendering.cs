@@ -63,7 +63,6 @@ namespace UnityEngine
         public void SetFloat(string property, float value) { if (HasProperty(property)) _floats[property] = value; }
         public float GetFloat(string property) => _floats.TryGetValue(property, out var f) ? f : 0f;
         public void SetTexture(string property, Texture value) { if (HasProperty(property)) _textures[property] = value; }
-        public Texture GetTexture(string property) => _textures.TryGetValue(property, out var t) ? t : null;
     }
 
     public class Renderer : Component
