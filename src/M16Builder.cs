@@ -248,7 +248,7 @@ namespace M16A4
                    new Vector3(0f, -0.052f, -0.108f));
 
             // ----- picatinny top rail -----
-            AddPicatinny(b, -0.2525f, 0.29f, 0.036f);
+            AddPicatinny(b, -0.2525f, 0.29f, RecvTop);
 
             // front + rear carry handle
             AddBox(b, new Vector3(0.030f, 0.012f, 0.190f), 0.002f, MatBlack,

@@ -175,7 +175,8 @@ namespace M16A4
             for (int i = 0; i < seg; i++)
             {
                 int n = (i + 1) % seg;
-                Poly(new[] { c0[i], c0[n], c1[n], c1[i] }, mat);
+                // A cone's tip ring (radius 0) must not lead, or the first two points coincide.
+                Poly(r0 == 0f ? new[] { c1[n], c1[i], c0[i], c0[n] } : new[] { c0[i], c0[n], c1[n], c1[i] }, mat);
             }
             for (int side = 0; side < 2; side++)
             {

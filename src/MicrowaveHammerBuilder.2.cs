@@ -166,11 +166,11 @@ static class MicrowaveHammerBuilder
 
         // Power cord hanging from the underside, ending in a plug.
         AddPart(m, MatVoid, MatVoid, 0.008f, 0.008f, 0.100f, 6,
-            new Vector3(-0.075f, BodyY - BodyH * 0.5f - 0.050f, -0.115f), 'y');
+            new Vector3(-0.075f, BodyY - BodyH * 0.5f - 0.050f, -0.085f), 'y');
         // The plug centre is 0.165 - 0.117 = 0.048, spanning 0.030 to 0.066, so it overlaps the
         // cord's lower end at 0.065.
         AddBox(m, new Vector3(0.030f, 0.036f, 0.024f), 0.004f, MatVoid,
-            new Vector3(-0.075f, BodyY - BodyH * 0.5f - 0.117f, -0.115f));
+            new Vector3(-0.075f, BodyY - BodyH * 0.5f - 0.117f, -0.085f));
 
         return m;
     }

@@ -147,8 +147,8 @@ namespace M16A4
 
             AddBox(b, new Vector3(0.004f, 0.036f, 0.048f), 0.001f, MatScreen, new Vector3(-0.150f, 0.328f, 0.030f));
 
-            AddPart(b, MatVoid, MatVoid, 0.008f, 0.008f, 0.100f, 6, new Vector3(-0.075f, 0.115f, -0.115f), 'y');
-            AddBox(b, new Vector3(0.030f, 0.036f, 0.024f), 0.004f, MatVoid, new Vector3(-0.075f, 0.048f, -0.115f));
+            AddPart(b, MatVoid, MatVoid, 0.008f, 0.008f, 0.100f, 6, new Vector3(-0.075f, 0.115f, -0.085f), 'y');
+            AddBox(b, new Vector3(0.030f, 0.036f, 0.024f), 0.004f, MatVoid, new Vector3(-0.075f, 0.048f, -0.085f));
 
             return b;
         }

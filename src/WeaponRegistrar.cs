@@ -101,6 +101,7 @@ namespace M16A4
                 // 1 means rifle and 0 means hammer. _builtKind starts at -1, so the first call
                 // always builds.
                 int wantKind = IsRifle ? 1 : 0;
+                bool built = false;
                 // Rebuild if either is gone or the requested weapon kind changes.
                 if (_item == null || _prefab == null || _builtKind != wantKind)
                 {
@@ -108,6 +109,7 @@ namespace M16A4
                     _prefab = null;
                     if (!Build(stats)) return;
                     _builtKind = wantKind;
+                    built = true;
                 }
 
                 // Written on every call, replacing any entry under this key. The key equals
@@ -115,10 +117,10 @@ namespace M16A4
                 stats.itemDictionary[ItemKey] = _item;
                 Dbg("itemDictionary['" + ItemKey + "'] = " + _item.itemName);
 
-                // If the bundle has already registered this item (REPOLib owns it), its
-                // PrefabRef.Register handler exists and adding `prefab` to any handler
-                // throws REPOLib's item_attributes_already_exists.
-                if (_item.prefab != null && _item.prefab.IsValid())
+                // On a later call this item is already registered: its PrefabRef.Register
+                // handler exists and adding `prefab` to any handler throws REPOLib's
+                // item_attributes_already_exists. A fresh Build's ref is only our own clone's.
+                if (!built && _item.prefab != null && _item.prefab.IsValid())
                 {
                     Dbg("bundle content already registered this item - leaving REPOLib's PrefabRef alone");
                     return;

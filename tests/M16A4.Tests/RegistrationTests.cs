@@ -54,6 +54,7 @@ namespace M16A4.Tests
             Assert.Contains("template = 'Item Gun Shotgun'", log);
             Assert.Contains("build complete", log);
             Assert.Contains("itemDictionary['Item M16A4'] = M16A4", log);
+            Assert.Contains("REPOLib not installed", log);
         }
 
         [Fact]
@@ -73,6 +74,15 @@ namespace M16A4.Tests
             Assert.Equal(1.04f, mesh.bounds.size.z, 2);
             Assert.Equal(0.52f, mesh.bounds.max.z, 2);
             Assert.Equal(-0.52f, mesh.bounds.min.z, 2);
+        }
+
+        [Fact]
+        public void A_cone_keeps_its_side_faces()
+        {
+            // 8 side quads of 2 triangles and the 8-triangle base; the tip's cap has no area.
+            var cone = new MeshBuilder();
+            cone.AddCylinder(0f, 0.01f, 0.02f, 8, 0);
+            Assert.Equal(24, cone.TriangleCount);
         }
     }
 }
