@@ -47,7 +47,7 @@ namespace M16A4
         /// Value this client publishes under PropertyKey; Advertise compares against it so an
         /// unchanged value is not sent again.
         /// </summary>
-        private const string AdvertisedVersion = "0.1.3";
+        private const string AdvertisedVersion = Plugin.Version;
         /// <summary>
         /// Cached reflection handle for the spawn argument's "prefab" field; it is fetched again
         /// whenever its declaring type differs from the spawn's runtime type.
@@ -903,7 +903,7 @@ namespace M16A4
         /// <summary>
         /// Starts at 0.2 and changes only when Tick reads an accepted value from the file.
         /// </summary>
-        internal static float Drop = 0.2f;
+        internal static float Drop = Plugin.HoldDrop;
 
         /// <summary>
         /// Built once; an empty string marks a path that could not be built, and that stops all

@@ -26,7 +26,7 @@ namespace M16A4
     internal static class HoldPose
     {
         /// Grip offset, metres.
-        internal static float Drop = 0.2f;
+        internal static float Drop = Plugin.HoldDrop;
 
         private static string path;
         private static float nextScan;

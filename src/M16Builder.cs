@@ -241,7 +241,7 @@ namespace M16A4
             AddBoxRot(b, new Vector3(0.0100f, 0.020f, 0.026f), 0.003f, MatAlu,
                       new Vector3(0.0340f, 0.012f, -0.143f), -18f, Vector3.up);
 
-            AddCyl(b, 2, 2, 0.0075f, 0.0075f, 0.022f, 8,
+            AddCyl(b, MatSteel, MatSteel, 0.0075f, 0.0075f, 0.022f, 8,
                    new Vector3(0.0380f, 0.010f, -0.238f), 'x');
 
             AddBox(b, new Vector3(0.044f, 0.030f, 0.074f), 0.004f, MatAlu,

@@ -355,9 +355,9 @@ namespace M16A4
             item.hideFlags = HideFlags.DontUnloadUnusedAsset;
             item.status = Item.Status.Enabled;
             item.disabled = false;
-            item.itemName = "M16A4";
+            item.itemName = Plugin.ItemName;
             item.itemNameLocalized = null;
-            item.description = "Select fire, three-round burst, or a very loud argument. Military surplus, condition unknown.";
+            item.description = Plugin.ItemDescription;
             // gun for the rifle, melee for the hammer. Chosen per registration pass.
             item.itemType = IsRifle ? SemiFunc.itemType.gun : SemiFunc.itemType.melee;
             item.emojiIcon = IsRifle ? SemiFunc.emojiIcon.gunPistol : SemiFunc.emojiIcon.melee;
@@ -383,7 +383,7 @@ namespace M16A4
             }
             // Only one may be held at a time, and up to three may appear in the shop.
             item.maxAmount = 1;
-            item.maxAmountInShop = 3;
+            item.maxAmountInShop = Plugin.ShopStock;
             item.minPlayerCount = 1;
             item.maxPurchase = false;
             item.maxPurchaseAmount = 1;
@@ -653,7 +653,7 @@ namespace M16A4
         {
             // Colors and MaterialNames must each hold at least this many entries, or indexing
             // throws. A new array of materials is built for every renderer passed in.
-            int materialCount = IsRifle ? 7 : 8;
+            int materialCount = IsRifle ? M16Builder.MaterialCount : MicrowaveHammerBuilder.MaterialCount;
             Color[] colors = IsRifle ? M16Builder.Colors : MicrowaveHammerBuilder.Colors;
             string[] names = IsRifle ? M16Builder.MaterialNames : MicrowaveHammerBuilder.MaterialNames;
             Material tpl = renderer.sharedMaterial;
@@ -675,13 +675,13 @@ namespace M16A4
                 {
                     switch (i)
                     {
-                        case 1: metal = 0.55f; break;
-                        case 2: metal = 0.7f; break;
-                        case 5: metal = 0.6f; break;
+                        case MicrowaveHammerBuilder.MatGlass: metal = 0.55f; break;
+                        case MicrowaveHammerBuilder.MatChrome: metal = 0.7f; break;
+                        case MicrowaveHammerBuilder.MatPipe: metal = 0.6f; break;
                         default: metal = 0.1f; break;
                     }
                 }
-                else metal = (i == 2 || i == 3 || i == 1) ? 0.55f : 0.1f;
+                else metal = (i == M16Builder.MatSteel || i == M16Builder.MatBright || i == M16Builder.MatAlu) ? 0.55f : 0.1f;
                 if (m.HasProperty("_Metallic")) m.SetFloat("_Metallic", metal);
                 if (m.HasProperty("_Glossiness")) m.SetFloat("_Glossiness", 0.35f);
                 if (m.HasProperty("_Smoothness")) m.SetFloat("_Smoothness", 0.35f);
@@ -709,16 +709,16 @@ namespace M16A4
 
             gun.hasOneShot = true;     // one shot per click
             gun.hasBuildUp = false;
-            gun.shootCooldown = 0.45f;
+            gun.shootCooldown = Plugin.ShootCooldown;
             gun.shootTime = 1f;
             gun.numberOfBullets = 1;
             // the grab point sits below the held position
-            Dbg("grabVerticalOffset " + gun.grabVerticalOffset + " -> " + (-0.2f));
-            gun.grabVerticalOffset = -0.2f;
-            gun.batteryDrain = 3.3f;   // per shot
+            Dbg("grabVerticalOffset " + gun.grabVerticalOffset + " -> " + -Plugin.HoldDrop);
+            gun.grabVerticalOffset = -Plugin.HoldDrop;
+            gun.batteryDrain = Plugin.BatteryDrain;   // per shot
             gun.batteryDrainFullBar = false;
             gun.gunRange = 35f;
-            gun.gunRecoilForce = 3.5f;
+            gun.gunRecoilForce = Plugin.RecoilForce;
             gun.cameraShakeMultiplier = 1.3f;
             gun.cameraImpactMultiplier = 1.2f;
             gun.gunRandomSpread = 2f;
@@ -799,7 +799,7 @@ namespace M16A4
             {
                 // Mass is raised to at least 12 and never lowered; the same floor rule applies to
                 // both damping values.
-                float w = Mathf.Max(rb.mass, 12f);
+                float w = Mathf.Max(rb.mass, Plugin.GunMass);
                 rb.mass = w;
                 rb.angularDamping = Mathf.Max(rb.angularDamping, 4f);
                 rb.linearDamping = Mathf.Max(rb.linearDamping, 0.1f);
@@ -828,7 +828,7 @@ namespace M16A4
                 Dbg("rigidbody: mass=" + rb.mass + " linDamp=" + rb.linearDamping + " angDamp=" + rb.angularDamping);
                 // Counterbalance the length with mass + damping so the item
                 // decelerates fast instead of ringing.
-                rb.mass = 9f;
+                rb.mass = Plugin.PhysicsMass;
                 rb.linearDamping = Mathf.Max(rb.linearDamping, 0.4f);
                 rb.angularDamping = Mathf.Max(rb.angularDamping, 4f);
                 Dbg("rigidbody -> mass=" + rb.mass + " linDamp=" + rb.linearDamping + " angDamp=" + rb.angularDamping);
