@@ -12,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Text;
 using BepInEx;
@@ -851,8 +852,7 @@ namespace M16A4
             {
                 if (!mr.enabled) continue;
                 sb.Append("[MAT] ").Append(mr.transform.name).Append(" n=").Append(mr.sharedMaterials.Length);
-                Material[] mats = mr.sharedMaterials;
-                foreach (Material m in mats)
+                foreach (Material m in mr.sharedMaterials)
                 {
                     if (m == null) { sb.Append(" <null>"); continue; }
                     sb.Append(" | '").Append(m.name).Append("' shader=")
@@ -934,41 +934,41 @@ namespace M16A4
             nextScan = now + 0.25f;
             if (path == null)
             {
-                try { path = System.IO.Path.Combine(Paths.PluginPath, "M16A4", "holddrop.txt"); }
+                try { path = Path.Combine(Paths.PluginPath, "M16A4", "holddrop.txt"); }
                 catch { path = ""; }
             }
             if (string.IsNullOrEmpty(path))
                 return;
             try
             {
-                if (!System.IO.File.Exists(path))
+                if (!File.Exists(path))
                 {
                     if (!missingLogged && Plugin.Log != null)
                     {
                         missingLogged = true;
                         Plugin.Log.LogInfo("[M16A4] no holddrop.txt, held pose uses the build value "
-                            + Drop.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                            + Drop.ToString("F3", CultureInfo.InvariantCulture));
                     }
                     return;
                 }
                 float v;
                 // Parsed with the invariant culture, so the file must use a dot as the decimal
                 // separator, as in "0.3".
-                if (!float.TryParse(System.IO.File.ReadAllText(path).Trim(),
-                        System.Globalization.NumberStyles.Float,
-                        System.Globalization.CultureInfo.InvariantCulture, out v))
+                if (!float.TryParse(File.ReadAllText(path).Trim(),
+                        NumberStyles.Float,
+                        CultureInfo.InvariantCulture, out v))
                     return;
                 // 0.3 passes this check, while 0.02 or 1.5 are ignored and Drop keeps its value.
                 if (v < 0.05f || v > 1f)
                     return;
                 // Changes under half a millimetre are ignored, so rereading the same value does
                 // not log each time; 0.3 against a Drop of 0.2 differs by 0.1 and is taken.
-                if (System.Math.Abs(v - Drop) < 0.0005f)
+                if (Math.Abs(v - Drop) < 0.0005f)
                     return;
                 Drop = v;
                 if (Plugin.Log != null)
                     Plugin.Log.LogInfo("[M16A4] hold drop -> "
-                        + v.ToString("F3", System.Globalization.CultureInfo.InvariantCulture) + " m");
+                        + v.ToString("F3", CultureInfo.InvariantCulture) + " m");
             }
             catch { }
         }

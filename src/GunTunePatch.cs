@@ -156,7 +156,7 @@ namespace M16A4
             Transform gunMesh = go.transform.Find("Mesh/Gun");
             if (gunMesh != null)
             {
-                MeshRenderer mr = ((Component)gunMesh).GetComponent<MeshRenderer>();
+                MeshRenderer mr = gunMesh.GetComponent<MeshRenderer>();
                 if (mr != null)
                 {
                     Material[] gm = mr.sharedMaterials;

@@ -40,7 +40,7 @@ namespace M16A4
         {
             if (Plugin.DebugLog == null || !Plugin.DebugLog.Value)
                 return;
-            float now = UnityEngine.Time.unscaledTime;
+            float now = Time.unscaledTime;
             if (now < nextScan)
                 return;
             nextScan = now + 0.25f;

@@ -332,7 +332,7 @@ namespace M16A4
                 // Hidden and kept across scene loads so the coroutines and Update polling survive
                 // level changes; the component's Awake publishes itself as M16A4Runtime.Instance.
                 host.hideFlags = HideFlags.HideAndDontSave;
-                UnityEngine.Object.DontDestroyOnLoad(host);
+                Object.DontDestroyOnLoad(host);
                 host.AddComponent<M16A4Runtime>();
             }
             catch (Exception e)
@@ -356,7 +356,7 @@ namespace M16A4
     /// Single persistent host created by Plugin.Awake: BurstPatch starts its coroutines here, and
     /// Update drives the client compat checks every frame.
     /// </summary>
-    internal class M16A4Runtime : UnityEngine.MonoBehaviour
+    internal class M16A4Runtime : MonoBehaviour
     {
         internal static M16A4Runtime Instance;
         const string NoticeCn = "[M16A4] 房间里有玩家没装本模组：本局不生成 M16A4，避免把对方踢回主菜单。";
@@ -392,15 +392,15 @@ namespace M16A4
             if (!_suppressing)
             {
                 _suppressing = true;
-                _sweepAt = UnityEngine.Time.realtimeSinceStartup + 1f;
+                _sweepAt = Time.realtimeSinceStartup + 1f;
                 Plugin.Log.LogWarning(Plugin.Chinese ? NoticeCn : NoticeEn);
             }
             // Real time keeps the schedule independent of Time.timeScale.
-            if (_sweepAt <= 0f || UnityEngine.Time.realtimeSinceStartup < _sweepAt) return;
+            if (_sweepAt <= 0f || Time.realtimeSinceStartup < _sweepAt) return;
             bool removed = ClientCompat.DestroyExisting() > 0;
 
             // Sweep again soon while copies keep turning up, otherwise every few seconds.
-            _sweepAt = UnityEngine.Time.realtimeSinceStartup + (removed ? 1f : 5f);
+            _sweepAt = Time.realtimeSinceStartup + (removed ? 1f : 5f);
         }
 
         void OnDestroy()
@@ -481,13 +481,11 @@ namespace M16A4
         /// </summary>
         static IEnumerator Fire(ItemGun gun, int id)
         {
-            int shots = Plugin.BurstShots;
-            float gap = Plugin.BurstGap;
             try
             {
-                for (int i = 1; i < shots; i++)
+                for (int i = 1; i < Plugin.BurstShots; i++)
                 {
-                    yield return new WaitForSeconds(gap);
+                    yield return new WaitForSeconds(Plugin.BurstGap);
                     if (gun == null) yield break;
                     var battery = gun.GetComponent<ItemBattery>();
                     if (battery != null && battery.batteryLife <= 0f) yield break;

@@ -109,9 +109,9 @@ namespace M16A4
             for (int side = -1; side <= 1; side += 2)
             {
                 AddBox(b, new Vector3(0.008f, 0.090f, 0.011f), 0.001f, MatVoid,
-                    new Vector3((float)side * 0.149f, BodyY, -0.085f));
+                    new Vector3(side * 0.149f, BodyY, -0.085f));
                 AddBox(b, new Vector3(0.008f, 0.090f, 0.011f), 0.001f, MatVoid,
-                    new Vector3((float)side * 0.149f, BodyY, 0.048f));
+                    new Vector3(side * 0.149f, BodyY, 0.048f));
             }
             // Four thin bars at z -0.060, -0.020, 0.020 and 0.060, all at y BodyY + 0.121 = 0.401.
             for (int i = 0; i < 4; i++)
@@ -134,7 +134,7 @@ namespace M16A4
             // side -1 and 1 put the two boxes at y 0.210 and 0.350.
             for (int side = -1; side <= 1; side += 2)
                 AddBox(b, new Vector3(0.022f, 0.016f, 0.020f), 0.003f, MatChrome,
-                    new Vector3(0.062f, BodyY + (float)side * 0.070f, 0.108f));
+                    new Vector3(0.062f, BodyY + side * 0.070f, 0.108f));
 
             AddBox(b, new Vector3(0.082f, 0.196f, 0.016f), 0.004f, MatChrome, new Vector3(0.110f, BodyY, 0.098f));
             AddBox(b, new Vector3(0.058f, 0.032f, 0.008f), 0.002f, MatScreen, new Vector3(0.110f, BodyY + 0.074f, 0.104f));

@@ -410,15 +410,13 @@ static class BurstPatch
 
     static IEnumerator Fire(ItemGun gun, int id)
     {
-        int shots = Plugin.BurstShots;
-        float gap = Plugin.BurstGap;
         // The finally also runs on break, so every exit releases the slot.
         try
         {
             // Starts at 1 because the pull's own shot was round one.
-            for (int i = 1; i < shots; i++)
+            for (int i = 1; i < Plugin.BurstShots; i++)
             {
-                yield return new WaitForSeconds(gap);
+                yield return new WaitForSeconds(Plugin.BurstGap);
                 // Unity's == null is also true for a destroyed object, which ends the burst.
                 if (gun == null) break;
                 var batt = gun.GetComponent<ItemBattery>();

@@ -256,8 +256,7 @@ namespace M16A4
                     info += " shader='" + r.sharedMaterial.shader.name + "'";
             }
 
-            Renderer[] all = g.GetComponents<Renderer>();
-            foreach (Renderer other in all)
+            foreach (Renderer other in g.GetComponents<Renderer>())
                 if (other != null && !(other is MeshRenderer))
                     info += " [" + other.GetType().Name + " en=" + other.enabled + "]";
 
