@@ -713,7 +713,7 @@ namespace M16A4
                     // 0.12, metallic 0.15, smoothness 0.35.
                     float fresnelScale  = Prop(m, "_FresnelScale") ? m.GetFloat("_FresnelScale") : 0.12f;
                     float metallic      = Prop(m, "_Metallic")     ? m.GetFloat("_Metallic")     : 0.15f;
-                    float s             = Prop(m, "_Smoothness")   ? m.GetFloat("_Smoothness")   : 0.35f;
+                    float smoothness    = Prop(m, "_Smoothness")   ? m.GetFloat("_Smoothness")   : 0.35f;
 
                     // The new material starts from the donor shader's defaults; each setter below
                     // writes only properties that shader declares.
@@ -734,8 +734,8 @@ namespace M16A4
                     SetCol(repaired, "_FresnelEmissionColor", Color.black);
                     SetCol(repaired, "_FresnelColor", fresnelColour);
                     SetFlt(repaired, "_Metallic", metallic);
-                    SetFlt(repaired, "_Smoothness", s);
-                    SetFlt(repaired, "_Glossiness", s);
+                    SetFlt(repaired, "_Smoothness", smoothness);
+                    SetFlt(repaired, "_Glossiness", smoothness);
                     SetFlt(repaired, "_NormalStrength", 0f);
                     SetFlt(repaired, "_FresnelBias", 0f);
                     SetFlt(repaired, "_FresnelPower", 4f);

@@ -149,16 +149,16 @@ namespace M16A4
             try
             {
                 // ConfigDescription is read-only, so rebind its backing record.
-                var f1 = typeof(ConfigEntryBase).GetField("<Description>k__BackingField",
+                var descriptionField = typeof(ConfigEntryBase).GetField("<Description>k__BackingField",
                     BindingFlags.Instance | BindingFlags.NonPublic);
-                if (f1 == null) return;
-                var desc = f1.GetValue(entry);
+                if (descriptionField == null) return;
+                var desc = descriptionField.GetValue(entry);
                 if (desc == null) return;
-                var f2 = desc.GetType().GetField("<Description>k__BackingField",
+                var textField = desc.GetType().GetField("<Description>k__BackingField",
                     BindingFlags.Instance | BindingFlags.NonPublic);
-                if (f2 == null) return;
-                f2.SetValue(desc, text);
-                f1.SetValue(entry, desc);
+                if (textField == null) return;
+                textField.SetValue(desc, text);
+                descriptionField.SetValue(entry, desc);
             }
             catch
             {
@@ -190,21 +190,21 @@ namespace M16A4
                 // no namespace, then follows instance, ActiveLocale, LocaleReference, Identifier
                 // and Code by reflection. A null at any step skips ahead to Unity's system
                 // language.
-                Type lm = null;
+                Type managerType = null;
                 foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                 {
-                    lm = asm.GetType("LocalizationManager");
-                    if (lm != null) break;
+                    managerType = asm.GetType("LocalizationManager");
+                    if (managerType != null) break;
                 }
-                if (lm != null)
+                if (managerType != null)
                 {
-                    var inst = lm.GetProperty("instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
-                    var loc = inst == null ? null : lm.GetProperty("ActiveLocale")?.GetValue(inst);
-                    if (loc != null)
+                    var instance = managerType.GetProperty("instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
+                    var locale = instance == null ? null : managerType.GetProperty("ActiveLocale")?.GetValue(instance);
+                    if (locale != null)
                     {
-                        var r = loc.GetType().GetProperty("LocaleReference")?.GetValue(loc);
-                        var ident = r == null ? null : r.GetType().GetProperty("Identifier")?.GetValue(r);
-                        var code = (ident == null ? null : ident.GetType().GetProperty("Code")?.GetValue(ident)) as string;
+                        var reference = locale.GetType().GetProperty("LocaleReference")?.GetValue(locale);
+                        var identifier = reference == null ? null : reference.GetType().GetProperty("Identifier")?.GetValue(reference);
+                        var code = (identifier == null ? null : identifier.GetType().GetProperty("Code")?.GetValue(identifier)) as string;
                         // A code such as zh-Hans or zh-TW gives true and en gives false; an empty
                         // code falls through to the system language.
                         if (!string.IsNullOrEmpty(code)) return code.StartsWith("zh", StringComparison.OrdinalIgnoreCase);

@@ -55,29 +55,29 @@ namespace M16A4
         /// </summary>
         private const float RailTop   = RecvTop + 0.008f;
 
-        private static void AddBox(MeshBuilder t, Vector3 size, float c, int mat, Vector3 pos)
+        private static void AddBox(MeshBuilder target, Vector3 size, float chamfer, int mat, Vector3 pos)
         {
             // A fresh builder is needed because MeshBuilder orients faces away from the origin.
             // Each part must be generated centred there and only moved afterwards.
             var b = new MeshBuilder();
-            b.AddBox(size, c, mat);
+            b.AddBox(size, chamfer, mat);
             b.Translate(pos);
-            t.Merge(b);
+            target.Merge(b);
         }
 
-        private static void AddBoxRot(MeshBuilder t, Vector3 size, float c, int mat,
+        private static void AddBoxRot(MeshBuilder target, Vector3 size, float chamfer, int mat,
                                       Vector3 pos, float deg, Vector3 axis)
         {
             var b = new MeshBuilder();
-            b.AddBox(size, c, mat);
+            b.AddBox(size, chamfer, mat);
             // Rotating before translating turns the part about its own centre rather than about
             // the gun origin.
             b.Rotate(deg, axis);
             b.Translate(pos);
-            t.Merge(b);
+            target.Merge(b);
         }
 
-        private static void AddCyl(MeshBuilder t, int side, int cap,
+        private static void AddCyl(MeshBuilder target, int side, int cap,
                                    float r0, float r1, float len, int seg,
                                    Vector3 pos, char axis, float rotDeg = 0f,
                                    Vector3? rotAxis = null)
@@ -89,14 +89,14 @@ namespace M16A4
             // part's own centre.
             if (rotDeg != 0f && rotAxis != null) b.Rotate(rotDeg, rotAxis.Value);
             b.Translate(pos);
-            t.Merge(b);
+            target.Merge(b);
         }
 
         // Picatinny rail: raised body with ladder slots cut along its length
-        private static void AddPicatinny(MeshBuilder t, float z0, float z1, float yBase)
+        private static void AddPicatinny(MeshBuilder target, float z0, float z1, float yBase)
         {
             float len = z1 - z0;
-            AddBox(t, new Vector3(0.021f, 0.008f, len), 0.002f, MatAlu,
+            AddBox(target, new Vector3(0.021f, 0.008f, len), 0.002f, MatAlu,
                    new Vector3(0f, yBase + 0.004f, (z0 + z1) * 0.5f));
             // Crossbar count at a 0.016 pitch, never below one. For the top rail the length is
             // 0.29 + 0.2525 = 0.5425, which gives 33.
@@ -110,7 +110,7 @@ namespace M16A4
                 if (cz > z1 - 0.006f) break;
                 // At 0.022 wide each bar is slightly wider than the 0.021 body. It is centred
                 // 0.001 above the body top, so it stands proud of it.
-                AddBox(t, new Vector3(0.022f, 0.004f, 0.008f), 0.001f, MatAlu,
+                AddBox(target, new Vector3(0.022f, 0.004f, 0.008f), 0.001f, MatAlu,
                        new Vector3(0f, yBase + 0.009f, cz));
             }
         }

@@ -115,16 +115,16 @@ public class Plugin : BaseUnityPlugin
         {
             // Both lookups are by field name. If either field is absent, the description stays as
             // it was and no error is raised.
-            var f = typeof(ConfigEntryBase).GetField("<Description>k__BackingField",
+            var descriptionField = typeof(ConfigEntryBase).GetField("<Description>k__BackingField",
                 BindingFlags.Instance | BindingFlags.NonPublic);
-            if (f == null) return;
-            var def = f.GetValue(entry);
-            if (def == null) return;
-            var df = def.GetType().GetField("<Description>k__BackingField",
+            if (descriptionField == null) return;
+            var desc = descriptionField.GetValue(entry);
+            if (desc == null) return;
+            var textField = desc.GetType().GetField("<Description>k__BackingField",
                 BindingFlags.Instance | BindingFlags.NonPublic);
-            if (df == null) return;
-            df.SetValue(def, text);
-            f.SetValue(entry, def);
+            if (textField == null) return;
+            textField.SetValue(desc, text);
+            descriptionField.SetValue(entry, desc);
         }
         catch { }
     }

@@ -450,7 +450,7 @@ namespace M16A4
             if (mesh == null) return;
 
             // orientation first: turn our long axis onto the template mesh's long axis
-            Vector3 mSize = oldBounds.size;
+            Vector3 oldSize = oldBounds.size;
             Bounds ourBounds = mesh.bounds;
             Vector3 ours = ourBounds.size;
             // Ties favour Y. A mesh sized (0.05, 0.9, 0.1) is treated as Y-long and is turned only
@@ -459,26 +459,26 @@ namespace M16A4
             Quaternion q = Quaternion.identity;
             if (handleIsY)
             {
-                if (mSize.z > mSize.y && mSize.z >= mSize.x)
+                if (oldSize.z > oldSize.y && oldSize.z >= oldSize.x)
                     q = Quaternion.Euler(-90f, 0f, 0f);                    // handle +Y -> forward, head -> top
-                else if (mSize.x > mSize.y && mSize.x >= mSize.z)
+                else if (oldSize.x > oldSize.y && oldSize.x >= oldSize.z)
                     q = Quaternion.Euler(0f, 0f, 90f);                     // handle +Y -> forward, head -> side
             }
             else
             {
-                if (mSize.y > mSize.z && mSize.y >= mSize.x)
+                if (oldSize.y > oldSize.z && oldSize.y >= oldSize.x)
                     q = Quaternion.Euler(90f, 0f, 0f);                     // handle +Z -> forward, head -> top
-                else if (mSize.x > mSize.z && mSize.x >= mSize.y)
+                else if (oldSize.x > oldSize.z && oldSize.x >= oldSize.y)
                     q = Quaternion.Euler(0f, 90f, 0f);                     // handle +Z -> forward, head -> side
             }
 
             // a host mesh turned about 180° on Y would point our model the wrong
             // way, so turn the model with it
-            float m16y = Mathf.Repeat(host.transform.localEulerAngles.y, 360f);
-            bool mirrored = m16y > 135f && m16y < 225f;
+            float hostYaw = Mathf.Repeat(host.transform.localEulerAngles.y, 360f);
+            bool mirrored = hostYaw > 135f && hostYaw < 225f;
             if (mirrored) q = q * Quaternion.Euler(0f, 180f, 0f);
 
-            Dbg("orientation: ours0=" + ours + " oldSize=" + mSize + " rot=" + q.eulerAngles + " hostFlipped=" + mirrored);
+            Dbg("orientation: ours0=" + ours + " oldSize=" + oldSize + " rot=" + q.eulerAngles + " hostFlipped=" + mirrored);
             // TransformMesh scales, then rotates, then translates. The grip point below is mapped
             // with q * (gripPt * scale) for that reason, so it lands exactly where the same
             // builder vertex ends up.
@@ -487,7 +487,7 @@ namespace M16A4
             // scale to the template's original bounds so grab ranges stay sane
             Bounds after = mesh.bounds;
             float dim = Mathf.Max(after.size.x, Mathf.Max(after.size.y, after.size.z));
-            float target = Mathf.Max(mSize.x, Mathf.Max(mSize.y, mSize.z));
+            float target = Mathf.Max(oldSize.x, Mathf.Max(oldSize.y, oldSize.z));
             // The longest side is matched, not the volume. For example, our 0.9 against a template
             // 0.6 gives scale 0.667. A mesh of near-zero size keeps scale 1 instead of dividing by
             // zero.
@@ -523,7 +523,7 @@ namespace M16A4
 
             Dbg("model swapped on '" + host.transform.name + "': verts=" + mesh.vertexCount
                 + " tris=" + (mesh.triangles.Length / 3) + " scale=" + scale.ToString("F3")
-                + " oldSize=" + mSize + " newBounds=" + mesh.bounds + " hostActive=" + host.gameObject.activeSelf);
+                + " oldSize=" + oldSize + " newBounds=" + mesh.bounds + " hostActive=" + host.gameObject.activeSelf);
 
             // Some templates carry more than one visual mesh: put the same mesh and
             // materials on every other enabled "Mesh..." visual so every pose shows
@@ -740,17 +740,17 @@ namespace M16A4
                     if (f.sharedMesh != null && f.sharedMesh.name == "M16A4") { body = f; break; }
                 if (body != null)
                 {
-                    Bounds bb = body.sharedMesh.bounds;
-                    Vector3 fireOff = body.transform.localPosition;
+                    Bounds bodyBounds = body.sharedMesh.bounds;
+                    Vector3 bodyPos = body.transform.localPosition;
                     // X comes from the body's local x, y is kept and z goes to the body's front
                     // face. For example, mesh max.z 0.45 with body local z 0.02 puts the muzzle at
                     // z 0.466. This assumes the muzzle and the body share one parent space and the
                     // body has unit scale and no rotation. If no mesh named "M16A4" is found, the
                     // muzzle keeps the template's position.
-                    fire.localPosition = new Vector3(fireOff.x,
+                    fire.localPosition = new Vector3(bodyPos.x,
                         fire.localPosition.y,
-                        bb.max.z + fireOff.z - 0.004f);
-                    Dbg("gunMuzzle -> " + fire.localPosition + " (mesh max.z=" + bb.max.z + ")");
+                        bodyBounds.max.z + bodyPos.z - 0.004f);
+                    Dbg("gunMuzzle -> " + fire.localPosition + " (mesh max.z=" + bodyBounds.max.z + ")");
                 }
             }
             else Dbg("gunMuzzle is null");
@@ -771,9 +771,9 @@ namespace M16A4
                 Dbg("soundShootGlobal: clips=" + gun.soundShootGlobal.Sounds.Length);
             if (gun.soundShoot != null)
             {
-                int first = gun.soundShoot.Sounds != null ? gun.soundShoot.Sounds.Length : 0;
-                AudioClip c0 = first > 0 ? gun.soundShoot.Sounds[0] : null;
-                if (first == 0 || c0 == null)
+                int clips = gun.soundShoot.Sounds != null ? gun.soundShoot.Sounds.Length : 0;
+                AudioClip firstClip = clips > 0 ? gun.soundShoot.Sounds[0] : null;
+                if (clips == 0 || firstClip == null)
                 {
                     Dbg("WARNING: soundShoot carries no clips - the bundle lost its fire audio");
                     Plugin.Log?.LogWarning("[M16A4] fire audio missing from the bundle - rebuild it with FixAudio.");
@@ -798,8 +798,8 @@ namespace M16A4
             {
                 // Mass is raised to at least 12 and never lowered; the same floor rule applies to
                 // both damping values.
-                float w = Mathf.Max(rb.mass, Plugin.GunMass);
-                rb.mass = w;
+                float mass = Mathf.Max(rb.mass, Plugin.GunMass);
+                rb.mass = mass;
                 rb.angularDamping = Mathf.Max(rb.angularDamping, 4f);
                 rb.linearDamping = Mathf.Max(rb.linearDamping, 0.1f);
 
@@ -809,7 +809,7 @@ namespace M16A4
                 if (pgo != null)
                 {
                     // massOriginal receives the same value as rb.mass.
-                    pgo.massOriginal = w;
+                    pgo.massOriginal = mass;
                     Dbg("physgrab massOriginal -> " + pgo.massOriginal);
                 }
                 else Dbg("no PhysGrabObject found - massOriginal was left untouched");
